@@ -1,0 +1,59 @@
+/*
+ * Holds the pipeline asset and camera data settings from before they were changed for the black
+ * hole's rendering, and writes them back on Restore. Each half writes back only if its object is
+ * still alive, then drops the reference. Calling Restore again does nothing until the references
+ * are set once more.
+ */
+using UnityEngine;
+using UnityEngine.Rendering.Universal;
+
+namespace Cydetra.BlackHole;
+
+/// <summary>
+/// Keeps the render pipeline and camera settings as they were before they were overridden
+/// for the black hole's rendering, and puts them back.
+/// </summary>
+internal static class RenderSupport
+{
+    // The values in place before they were overridden.
+    private static UniversalRenderPipelineAsset _asset;
+    private static bool _opaque;
+    private static bool _depth;
+    private static Downsampling _downsampling;
+    private static UniversalAdditionalCameraData _camera;
+    private static CameraOverrideOption _cameraColour;
+    private static CameraOverrideOption _cameraDepth;
+
+    /// <summary>
+    /// Puts back the overridden pipeline and camera settings, if their objects still
+    /// exist, and forgets both objects.
+    /// </summary>
+    public static void Restore()
+    {
+        RestorePipeline();
+        RestoreCamera();
+    }
+
+    private static void RestorePipeline()
+    {
+        // WasCollected lives on Il2CppObjectBase, so the cast is needed to check it. An asset that
+        // has been collected is skipped rather than written to.
+        if (_asset != null && !((Il2CppInterop.Runtime.InteropTypes.Il2CppObjectBase)_asset).WasCollected)
+        {
+            _asset.supportsCameraOpaqueTexture = _opaque;
+            _asset.supportsCameraDepthTexture = _depth;
+            _asset.m_OpaqueDownsampling = _downsampling;
+        }
+        _asset = null;
+    }
+
+    private static void RestoreCamera()
+    {
+        if (_camera != null && !((Il2CppInterop.Runtime.InteropTypes.Il2CppObjectBase)_camera).WasCollected)
+        {
+            _camera.requiresColorOption = _cameraColour;
+            _camera.requiresDepthOption = _cameraDepth;
+        }
+        _camera = null;
+    }
+}
