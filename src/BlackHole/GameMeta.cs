@@ -292,16 +292,16 @@ namespace BlackHole
             // Turret 'C'
             if (kb.IsKeyDown(Keys.C))
             {
-                // The third and fourth slots are checked for null. The player may carry fewer than
-                // four turrets in these slots.
-                if(player.turrets[2] != null)
+                // The third and fourth slots are used only when the ship carries that many turrets;
+                // the player ship is built with two.
+                if(player.turrets.Count > 2)
                     player.turrets[2].Fire();
             }
             
             // Turret 'V'
             if (kb.IsKeyDown(Keys.V))
             {
-                if (player.turrets[3] != null)
+                if (player.turrets.Count > 3)
                     player.turrets[3].Fire();
             }
             
