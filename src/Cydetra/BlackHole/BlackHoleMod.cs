@@ -12,6 +12,8 @@ using BoneLib;
 using MelonLoader;
 using UnityEngine;
 
+[assembly: MelonInfo(typeof(Cydetra.BlackHole.BlackHoleMod), "Black Hole", "1.0.0", "Cydetra")]
+
 namespace Cydetra.BlackHole
 {
     /// <summary>

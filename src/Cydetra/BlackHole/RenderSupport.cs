@@ -5,6 +5,7 @@
  * are set once more.
  */
 using UnityEngine;
+using UnityEngine.Rendering;
 using UnityEngine.Rendering.Universal;
 
 namespace Cydetra.BlackHole;
@@ -23,6 +24,44 @@ internal static class RenderSupport
     private static UniversalAdditionalCameraData _camera;
     private static CameraOverrideOption _cameraColour;
     private static CameraOverrideOption _cameraDepth;
+
+    /// <summary>
+    /// Turns on the pipeline's opaque and depth textures (full resolution with Sharp Lens) and
+    /// makes the main camera render them, first recording the values in place so Restore can
+    /// put them back. Returns whether the scene texture is available.
+    /// </summary>
+    public static bool Ensure()
+    {
+        var asset = GraphicsSettings.currentRenderPipeline?.TryCast<UniversalRenderPipelineAsset>();
+        if (asset == null) return false;
+        if (!ReferenceEquals(asset, _asset))
+        {
+            RestorePipeline();
+            _asset = asset;
+            _opaque = asset.supportsCameraOpaqueTexture;
+            _depth = asset.supportsCameraDepthTexture;
+            _downsampling = asset.m_OpaqueDownsampling;
+        }
+        asset.supportsCameraOpaqueTexture = true;
+        asset.supportsCameraDepthTexture = true;
+        asset.m_OpaqueDownsampling = Settings.SharpLens.Value ? Downsampling.None : Downsampling._2xBilinear;
+
+        var main = Camera.main;
+        var camera = main != null ? main.GetComponent<UniversalAdditionalCameraData>() : null;
+        if (camera != null)
+        {
+            if (!ReferenceEquals(camera, _camera))
+            {
+                RestoreCamera();
+                _camera = camera;
+                _cameraColour = camera.requiresColorOption;
+                _cameraDepth = camera.requiresDepthOption;
+            }
+            camera.requiresColorOption = CameraOverrideOption.On;
+            camera.requiresDepthOption = CameraOverrideOption.On;
+        }
+        return true;
+    }
 
     /// <summary>
     /// Puts back the overridden pipeline and camera settings, if their objects still
