@@ -92,9 +92,9 @@ namespace BlackHole
 
         public void UpdateEffect()
         {
-            // Finishing needs currentFrame greater than maxFrames, so one frame past the sheet end
-            // is shown first.
-            if (currentFrame > maxFrames)
+            // The effect finishes when the sheet's last frame has had its interval, so no frame
+            // past the sheet end is shown.
+            if (currentFrame >= maxFrames - 1 && lastFrameChange == changeFrameInterval)
             {
                 effectFinished = true;
                 return;

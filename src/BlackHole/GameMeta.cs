@@ -20,6 +20,7 @@ namespace BlackHole
         private const int YOU_WIN_REPEATS = 5;
 
         private bool introIsStarted;
+        private bool mouseWasPressed;
         private int youWinRepeats;
         private Game1 game;
         private DateTime nextUpdate;
@@ -185,11 +186,11 @@ namespace BlackHole
             // Viewing Score Screen
             if (gameState == "ViewingScoreScreen")
             {
-                // Counts updates spent on the score screen. After YOU_WIN_REPEATS updates the
-                // looped victory sound is stopped. The counter is cleared again only when
-                // InitializeGame runs.
+                // Counts updates spent on the score screen. Once they add up to YOU_WIN_REPEATS
+                // plays of the looped victory sound, it is stopped. The counter is cleared again
+                // only when InitializeGame runs.
                 youWinRepeats++;
-                if (youWinRepeats >= YOU_WIN_REPEATS) youWinInstance.Stop();
+                if (youWinRepeats * game.TargetElapsedTime.TotalSeconds >= YOU_WIN_REPEATS * youWin.Duration.TotalSeconds) youWinInstance.Stop();
                 ResetInputStates();
                 HandlePlayerInput();
                 EvaluateMouseInput();
@@ -233,6 +234,7 @@ namespace BlackHole
             {
                 button.buttonState = "rested";
             }
+            mouseWasPressed = mouseIsPressed;
             mouseIsPressed = false;
         }
 
@@ -250,7 +252,7 @@ namespace BlackHole
             }
             
             // Forward
-            if (kb.IsKeyDown(Keys.W))
+            if (kb.IsKeyDown(Keys.W) && player != null)
             {
                 // Forward lowers shipVelocity and backward raises it, so the velocity sign is
                 // inverted relative to the key names.
@@ -258,39 +260,39 @@ namespace BlackHole
             }
             
             // Rotate Left
-            if (kb.IsKeyDown(Keys.A))
+            if (kb.IsKeyDown(Keys.A) && player != null)
             {
                 player.rotation -= 0.01f;
             }
             
             // Backward
-            if (kb.IsKeyDown(Keys.S))
+            if (kb.IsKeyDown(Keys.S) && player != null)
             {
                 player.shipVelocity += 0.005f;
             }
             
             // Rotate Right
-            if (kb.IsKeyDown(Keys.D))
+            if (kb.IsKeyDown(Keys.D) && player != null)
             {
                 player.rotation += 0.01f;
             }
             
             // Turret 'Z'
-            if (kb.IsKeyDown(Keys.Z))
+            if (kb.IsKeyDown(Keys.Z) && player != null)
             {
-                // Z and X index the first two turrets without a null check. The player ship is
+                // Z and X index the first two turrets without a count check. The player ship is
                 // expected to always carry at least two.
                 player.turrets[0].Fire();
             }
             
             // Turret 'X'
-            if (kb.IsKeyDown(Keys.X))
+            if (kb.IsKeyDown(Keys.X) && player != null)
             {
                 player.turrets[1].Fire();
             }
             
             // Turret 'C'
-            if (kb.IsKeyDown(Keys.C))
+            if (kb.IsKeyDown(Keys.C) && player != null)
             {
                 // The third and fourth slots are used only when the ship carries that many turrets;
                 // the player ship is built with two.
@@ -299,7 +301,7 @@ namespace BlackHole
             }
             
             // Turret 'V'
-            if (kb.IsKeyDown(Keys.V))
+            if (kb.IsKeyDown(Keys.V) && player != null)
             {
                 if (player.turrets.Count > 3)
                     player.turrets[3].Fire();
@@ -329,11 +331,12 @@ namespace BlackHole
                     foreach (Button button in buttons)
                     {
                         // lastMouseClickPosition and curMouseRectangle are 2×2 rectangles at the
-                        // cursor, so Intersects acts as a point-in-button test.
-                        if (button.rectangle.Intersects(lastMouseClickPosition))
+                        // cursor, so Intersects acts as a point-in-button test. Only buttons on the
+                        // current screen react, and the sound plays once when the press begins.
+                        if (button.rectangle.Intersects(lastMouseClickPosition) && button.gameStateAvailable == gameState)
                         {
                             button.buttonState = "pressed";
-                            buttonHover.Play();
+                            if (!mouseWasPressed) buttonHover.Play();
                         }
                     }
                 }
@@ -343,7 +346,7 @@ namespace BlackHole
                 {
                     foreach (Button button in buttons)
                     {
-                        if (button.rectangle.Intersects(lastMouseClickPosition))
+                        if (button.rectangle.Intersects(lastMouseClickPosition) && button.gameStateAvailable == gameState)
                         {
                             button.Click();
                         }
@@ -453,7 +456,7 @@ namespace BlackHole
             if (updateRate >= 1000) framesPerSecond = 1;
 
             // 'Zero' updates
-            if (updateRate != 0)
+            else if (updateRate != 0)
             {
                 // 1 frame per updateRate milliseconds
                 // ~56ms = ~17fps

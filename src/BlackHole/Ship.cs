@@ -395,11 +395,13 @@ namespace BlackHole
 						game.data.player.causeOfDeath = "Drone Frigate Collision";
 					game.data.effectsList.Add(new Effect(5, 15, location, "Explosion", game));
 					ExplodeShip();
+					return;
 				}
 				
-				// A new waypoint is drawn once the frigate is within one frame's travel of the
-				// current one, so it never overshoots and circles back.
-				if(Utility.DistanceBetweenPoints(physicalOrigin, droneFrigateTargetVector) <= DRONE_FRIGATE_MOVE_SPEED)
+				// A new waypoint is drawn once the frigate is within its turning radius (speed over
+				// turn rate, 100 pixels) of the current one, so a waypoint inside its turning
+				// circle, which it could only circle, still counts as reached.
+				if(Utility.DistanceBetweenPoints(physicalOrigin, droneFrigateTargetVector) <= DRONE_FRIGATE_MOVE_SPEED / DRONE_FRIGATE_ROTATION_SPEED)
 				{
 					droneFrigateTargetVector = new Vector2(game.data.numGen.Next(100, 701), game.data.numGen.Next(100, 701));
 				}

@@ -1,5 +1,8 @@
+using System.Collections.Generic;
+using System.Reflection;
 using System.Threading;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
 using Xunit;
 
 namespace BlackHole.Tests;
@@ -23,9 +26,10 @@ public sealed class GameCollection : ICollectionFixture<GameFixture> { }
 [Collection("game")]
 public class GameTests
 {
+    readonly Game1 _game;
     readonly GameMeta _data;
 
-    public GameTests(GameFixture fixture) => _data = fixture.Game.data;
+    public GameTests(GameFixture fixture) => _data = (_game = fixture.Game).data;
 
     [Fact]
     public void IntroOpensTheMenuAfterTheLastSplashFrame()
@@ -49,6 +53,33 @@ public class GameTests
         Assert.Equal("Playing", _data.gameState);
         Assert.Equal(2, _data.player.turrets.Count);
         Assert.Empty(_data.enemyShips);
+
+        // A click where the menu's Play button sits does not start a round from the credits.
+        _data.ChangeGameState("ViewingCredits");
+        _data.lastMouseClickPosition = new Rectangle(_data.buttons[0].rectangle.X + 5, _data.buttons[0].rectangle.Y + 5, 2, 2);
+        _data.lastMouseClickFrame = _data.totalUpdates - 1;
+        _data.UpdateGameMetaData(new GameTime());
+        Assert.Equal("ViewingCredits", _data.gameState);
+    }
+
+    [Fact]
+    public void KeysPressedOnTheMenuBeforeAnyRoundDoNothing()
+    {
+        _data.ChangeGameState("Menu");
+        _data.player = null;
+        // The keys are held by putting them in the keyboard's own list of pressed keys.
+        MethodInfo setKeys = typeof(Keyboard).GetMethod("SetKeys", BindingFlags.Static | BindingFlags.NonPublic);
+        object held = typeof(Keyboard).GetField("_keys", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+        setKeys.Invoke(null, new object[] { new List<Keys> { Keys.W, Keys.D, Keys.Z, Keys.C } });
+        try
+        {
+            _data.UpdateGameMetaData(new GameTime());
+        }
+        finally
+        {
+            setKeys.Invoke(null, new object[] { held });
+        }
+        Assert.Equal("Menu", _data.gameState);
     }
 
     [Fact]
@@ -75,6 +106,20 @@ public class GameTests
         _data.ticksUntilDroneFrigateSpawn = 1;
         _data.UpdateGameMetaData(new GameTime());
         Assert.Equal("DroneFrigate", _data.enemyShips[1].shipType);
+    }
+
+    [Fact]
+    public void FrigateReachesAWaypointInsideItsTurningCircle()
+    {
+        _data.ChangeGameState("Playing");
+        var frigate = new Ship("DroneFrigate", new Vector2(600, 200), _game);
+        frigate.rotation = 0;
+        frigate.turrets.Clear();
+        Vector2 waypoint = new Vector2(650, 330);
+        frigate.droneFrigateTargetVector = waypoint;
+        for (int i = 0; i < 3000 && frigate.droneFrigateTargetVector == waypoint; i++)
+            frigate.UpdateShip();
+        Assert.NotEqual(waypoint, frigate.droneFrigateTargetVector);
     }
 
     [Fact]

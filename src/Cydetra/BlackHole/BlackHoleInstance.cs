@@ -333,7 +333,12 @@ namespace Cydetra.BlackHole
         public void Destroy()
         {
             // Guarded by Alive, so calling it again on a hole that is already gone does nothing.
-            if (Alive) UnityEngine.Object.Destroy(Root);
+            // The hole's own lens material copy goes with it.
+            if (Alive)
+            {
+                UnityEngine.Object.Destroy(_lens);
+                UnityEngine.Object.Destroy(Root);
+            }
         }
     }
 }
