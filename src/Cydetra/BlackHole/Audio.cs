@@ -38,7 +38,7 @@ namespace Cydetra.BlackHole
         {
             UnityEngine.Audio.AudioMixerGroup group = FindGroup();
             // With no group found, the source keeps whatever output it already had.
-            if ((UnityEngine.Object)group != (UnityEngine.Object)null) source.outputAudioMixerGroup = group;
+            if (group != null) source.outputAudioMixerGroup = group;
         }
 
         /// <summary>
@@ -50,10 +50,10 @@ namespace Cydetra.BlackHole
             RigManager rig = BoneLib.Player.RigManager;
             // With no rig, for example between levels, the last cached group is returned
             // unchanged, possibly null.
-            if ((UnityEngine.Object)rig == (UnityEngine.Object)null) return _group;
+            if (rig == null) return _group;
 
             // Compared by native pointer rather than by wrapper reference.
-            if ((UnityEngine.Object)_groupRig != (UnityEngine.Object)null && _groupRig.Pointer == rig.Pointer)
+            if (_groupRig != null && _groupRig.Pointer == rig.Pointer)
                 return _group;
 
             _groupRig = rig;
@@ -62,7 +62,7 @@ namespace Cydetra.BlackHole
             // group.
             foreach (UnityEngine.AudioSource source in rig.GetComponentsInChildren<UnityEngine.AudioSource>(true))
             {
-                if ((UnityEngine.Object)source.outputAudioMixerGroup != (UnityEngine.Object)null)
+                if (source.outputAudioMixerGroup != null)
                 {
                     _group = source.outputAudioMixerGroup;
                     break;

@@ -75,9 +75,8 @@ internal static class RenderSupport
 
     private static void RestorePipeline()
     {
-        // WasCollected lives on Il2CppObjectBase, so the cast is needed to check it. An asset that
-        // has been collected is skipped rather than written to.
-        if (_asset != null && !((Il2CppInterop.Runtime.InteropTypes.Il2CppObjectBase)_asset).WasCollected)
+        // An asset that has been collected is skipped rather than written to.
+        if (_asset != null && !_asset.WasCollected)
         {
             _asset.supportsCameraOpaqueTexture = _opaque;
             _asset.supportsCameraDepthTexture = _depth;
@@ -88,7 +87,7 @@ internal static class RenderSupport
 
     private static void RestoreCamera()
     {
-        if (_camera != null && !((Il2CppInterop.Runtime.InteropTypes.Il2CppObjectBase)_camera).WasCollected)
+        if (_camera != null && !_camera.WasCollected)
         {
             _camera.requiresColorOption = _cameraColour;
             _camera.requiresDepthOption = _cameraDepth;
