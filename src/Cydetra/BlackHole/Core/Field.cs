@@ -77,9 +77,8 @@ public static class Field
         // axis. The direction is r̂ × axis, not the velocity, so a body at rest
         // still gets a tangential push.
         float inRadial = Vector3.Dot(velocity, rHat);
-        // Despite the name, this is the velocity with its radial part removed, which is the
-        // tangential velocity the swirl steers.
-        Vector3 vRadial = velocity - rHat * inRadial;
+        // The velocity with its radial part removed: the tangential velocity the swirl steers.
+        Vector3 vTangential = velocity - rHat * inRadial;
         Vector3 east = Vector3.Cross(rHat, spinAxis);
         float eastMag = east.magnitude;
 
@@ -98,7 +97,7 @@ public static class Field
         // Example: r 5, Range 25 and mag 6 give braking 0.8 and rate (0.4 + 1.2) × 1 = 1.6 per
         // second.
         float rate = (0.4f + 1.5f * braking) * Mathf.Min(1f, mag / 3f);
-        Vector3 accel = pull + (vTarget - vRadial) * rate;
+        Vector3 accel = pull + (vTarget - vTangential) * rate;
 
         // Damp outward motion near the hole, so whatever the swirl captures
         // spirals inward rather than escaping.
@@ -131,16 +130,16 @@ public static class Field
         // only the scaled field.
         if (r >= freeEdge) return acc;
 
-        // Inward speed toward the hole.
         float factorTaper = Smooth01((r - safe) / (freeEdge - safe));
-        float away = Mathf.Max(0f, -Vector3.Dot(velocity, outward));
+        // Inward speed toward the hole.
+        float inward = Mathf.Max(0f, -Vector3.Dot(velocity, outward));
 
         // Fade the pull out and push back against inward motion across the taper.
-        acc = acc * factorTaper + outward * (away * 12f * (1f - factorTaper));
+        acc = acc * factorTaper + outward * (inward * 12f * (1f - factorTaper));
 
         // Safety floor: an outward push growing with depth below the safe radius
         // and with inward speed.
-        if (r < safe) acc += outward * ((safe - r) * 80f + away * 16f);
+        if (r < safe) acc += outward * ((safe - r) * 80f + inward * 16f);
 
         return acc;
     }
