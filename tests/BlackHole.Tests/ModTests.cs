@@ -235,11 +235,11 @@ public class FieldTests
     [Fact]
     public void SpaghettiStretchesThenSwallowsAndClampsTime()
     {
-        Spaghetti.Evaluate(0f, out float lateral, out float radial, out float travel);
-        Assert.Equal((1f, 1f, 0f), (lateral, radial, travel));
-        Spaghetti.Evaluate(0.5f, out lateral, out radial, out travel);
-        Assert.True(lateral < 1f && radial > 1f && travel == 0.25f);
-        Spaghetti.Evaluate(2f, out lateral, out radial, out travel);
-        Assert.Equal((0f, 0f, 1f), (lateral, radial, travel));
+        Spaghetti.Evaluate(0f, out float diameter, out float length, out float swallow);
+        Assert.Equal((1f, 1f, 0f), (diameter, length, swallow));
+        Spaghetti.Evaluate(0.5f, out diameter, out length, out swallow);
+        Assert.True(diameter < 1f && length > 1f && swallow == 0.25f);
+        Spaghetti.Evaluate(2f, out diameter, out length, out swallow);
+        Assert.Equal((0f, 0f, 1f), (diameter, length, swallow));
     }
 }

@@ -147,7 +147,7 @@ namespace Cydetra.BlackHole
                 }
 
                 // Runs 0..1 over 0.55 s of scaled time; 0.275 s in gives 0.5.
-                float t = (UnityEngine.Time.time - meal.Start) / 0.55f;
+                float t = (UnityEngine.Time.time - meal.Start) / Spaghetti.Duration;
                 Spaghetti.Evaluate(t, out float diameter, out float length, out float swallow);
 
                 Vector3 hole = meal.Hole.Position;

@@ -10,17 +10,17 @@ public static class Spaghetti
 {
     public const float Duration = 0.55f;
 
-    // Evaluate the stream at normal 0 (just swallowed) to 1 (shrunk to nothing).
+    // Evaluate the stream at normalised time 0 (just swallowed) to 1 (shrunk to nothing).
     //
-    //   lateral    offset from the axis, shrinking to zero.
-    //   radial     stretch along the axis, rising then falling to zero.
-    //   travel     inward progress, accelerating toward the end.
-    public static void Evaluate(float t, out float lateral, out float radial, out float travel)
+    //   diameter   width across the axis, shrinking to zero.
+    //   length     stretch along the axis, rising then falling to zero.
+    //   swallow    inward progress, accelerating toward the end.
+    public static void Evaluate(float t, out float diameter, out float length, out float swallow)
     {
         t = Mathf.Clamp01(t);
-        lateral = Mathf.Pow(1f - t, 1.5f);
+        diameter = Mathf.Pow(1f - t, 1.5f);
         // Peaks near t ≈ 0.61 at about 2.9 times the starting stretch, then reaches 0 at t = 1.
-        radial = (1f + 6f * t) * Mathf.Sqrt(1f - t);
-        travel = t * t;
+        length = (1f + 6f * t) * Mathf.Sqrt(1f - t);
+        swallow = t * t;
     }
 }
