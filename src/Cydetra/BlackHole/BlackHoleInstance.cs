@@ -183,9 +183,9 @@ namespace Cydetra.BlackHole
         {
             _target = target;
             _moving = true;
-            // Tight moves settle in about 0.07 s (the Rs value) at up to 60 units per second.
-            // Loose ones take 0.45 s, capped at 22.
-            _smoothTime = tight ? Rs : 0.45f;
+            // Tight moves settle in about 0.07 s at up to 60 units per second. Loose ones take
+            // 0.45 s, capped at 22.
+            _smoothTime = tight ? 0.07f : 0.45f;
             _maxSpeed = tight ? 60f : 22f;
         }
 
@@ -243,14 +243,14 @@ namespace Cydetra.BlackHole
             foreach (Renderer jet in _jets) jet.enabled = jetsOn;
             float pulseTime = Time.time * 2.3f + _seed;
             // Perlin noise of roughly 0..1 makes this wander between about 0.82 and 1.18.
-            float pulseVolume = 0.82f + 0.36f * Mathf.PerlinNoise(pulseTime, _seed);
+            float pulse = 0.82f + 0.36f * Mathf.PerlinNoise(pulseTime, _seed);
             // Equals 1 at the base radius. It scales the light and the rumble below.
             float scale = Radius / BaseSize;
 
             _light.color = Color.Lerp(HotLight, WhiteLight, _white);
             // Example with no feed, scale 1 and pulse 1: intensity is 2.4. White mode multiplies
             // that part by up to 2.5, and a fresh meal adds 9 × _feed.
-            _light.intensity = (2.4f * pulseVolume * (1f + 1.5f * _white) + _feed * 9f) * Mathf.Sqrt(Mathf.Max(scale, 0.1f));
+            _light.intensity = (2.4f * pulse * (1f + 1.5f * _white) + _feed * 9f) * Mathf.Sqrt(Mathf.Max(scale, 0.1f));
             _light.range = Radius * 4f + 4f;
 
             // Rumble pitches down and swells as the hole grows, and pitches up for a white hole.
