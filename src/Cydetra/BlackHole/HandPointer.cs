@@ -152,7 +152,7 @@ internal sealed class HandPointer
         // The beam therefore closes the same share of the gap per second at any frame rate.
         s.HasDirection = true;
 
-        var dir2 = s.Direction;
+        var direction = s.Direction;
         // The trigger grabs and holds.
         var held = hand.Controller.GetPrimaryInteractionButton();
 
@@ -162,13 +162,13 @@ internal sealed class HandPointer
         {
             if (held && s.Grabbed.Alive)
             {
-                Drag(s, hand, origin, dir2);
+                Drag(s, hand, origin, direction);
                 return;
             }
             Release(s);
         }
 
-        var hole = FindHovered(holes, other.Grabbed, origin, dir2, out var along);
+        var hole = FindHovered(holes, other.Grabbed, origin, direction, out var along);
         if (hole != null)
         {
             // Buzzes once when the hovered hole changes, not on every frame.
@@ -182,8 +182,8 @@ internal sealed class HandPointer
             {
                 // Drag runs on the same frame as the grab, so the hole is placed on the beam at
                 // once.
-                Grab(s, hand, hole, origin, along, dir2);
-                Drag(s, hand, origin, dir2);
+                Grab(s, hand, hole, origin, along, direction);
+                Drag(s, hand, origin, direction);
             }
             else
             {
@@ -197,8 +197,8 @@ internal sealed class HandPointer
         s.Hovered = null;
         // With nothing hovered, the beam stops at the first surface within IdleLength and puts the
         // dot there. With no hit it runs the full 30 m and has no dot.
-        var hit = Physics.Raycast(origin, dir2, out var hitInfo, IdleLength, RayMask, QueryTriggerInteraction.Ignore);
-        var to = hit ? hitInfo.point : origin + dir2 * IdleLength;
+        var hit = Physics.Raycast(origin, direction, out var hitInfo, IdleLength, RayMask, QueryTriggerInteraction.Ignore);
+        var to = hit ? hitInfo.point : origin + direction * IdleLength;
         DrawBeam(s, origin, to, IdleColour, hit ? to : null);
     }
 
@@ -348,10 +348,10 @@ internal sealed class HandPointer
             // gives 0.2, and speeds of 0.3 m/s or less give none.
             s.NextHaptic = Time.time + 0.09f;
             // A faster hole buzzes a touch harder.
-            var buzz = hole.Velocity.magnitude;
-            if (buzz > 0.3f)
+            var speed = hole.Velocity.magnitude;
+            if (speed > 0.3f)
             {
-                Haptic(hand, 0.03f, Mathf.Clamp(buzz / 15f, 0.05f, 0.35f));
+                Haptic(hand, 0.03f, Mathf.Clamp(speed / 15f, 0.05f, 0.35f));
             }
         }
     }
