@@ -10,13 +10,13 @@ namespace BlackHole
     {
         public static float DistanceBetweenPoints(Vector2 pointOne, Vector2 pointTwo)
         {
-            float distBetweenPlanets;
+            float distance;
 
-            Vector2.Distance(ref pointOne, ref pointTwo, out distBetweenPlanets);
+            Vector2.Distance(ref pointOne, ref pointTwo, out distance);
 
             // Vector2.Distance never returns a negative value, so the absolute value changes
             // nothing.
-            return Math.Abs(distBetweenPlanets);
+            return Math.Abs(distance);
         }
 
         /// <summary>
@@ -68,8 +68,7 @@ namespace BlackHole
         /// </summary>
         public static Vector2 RotatePointAroundOrigin(Vector2 RotatePoint, Vector2 Origin, float Rotation)
         {
-            Vector2 rotatedLocation = new Vector2();
-            rotatedLocation = RotatePoint - Origin;
+            Vector2 rotatedLocation = RotatePoint - Origin;
             rotatedLocation = new Vector2(rotatedLocation.X * (float)Math.Cos(Rotation) - rotatedLocation.Y * (float)Math.Sin(Rotation), rotatedLocation.X * (float)Math.Sin(Rotation) + rotatedLocation.Y * (float)Math.Cos(Rotation));
             rotatedLocation = rotatedLocation + Origin;
 
