@@ -176,19 +176,19 @@ namespace BlackHole
             {
                 // Platforms aim at a random point up to 49 pixels off the target on each axis, so
                 // their shots spread.
-                float  whateverXOffsetIWant = game.data.numGen.Next(0, 50);
+                float xOffset = game.data.numGen.Next(0, 50);
                 if (game.data.numGen.Next(0, 101) >= 50)
-                    whateverXOffsetIWant = -whateverXOffsetIWant;
+                    xOffset = -xOffset;
 
-                float whateverYOffsetIWant = game.data.numGen.Next(0, 50);
+                float yOffset = game.data.numGen.Next(0, 50);
                 if (game.data.numGen.Next(0, 101) >= 50)
-                    whateverYOffsetIWant = -whateverYOffsetIWant;
+                    yOffset = -yOffset;
 
                 // The random draws happen even without a target, keeping the generator sequence
                 // the same each tick.
                 if (ownerPlatform.targetShip != null)
                 {
-                    Vector2 targetPosition = ownerPlatform.targetShip.location + new Vector2(whateverXOffsetIWant, whateverYOffsetIWant);
+                    Vector2 targetPosition = ownerPlatform.targetShip.location + new Vector2(xOffset, yOffset);
                     RotateToTarget(targetPosition);
                 }
             }
