@@ -40,10 +40,10 @@ namespace BlackHole
 		private const float			DRONE_FRIGATE_MOVE_SPEED = 0.5f;
 		private const float			DRONE_FRIGATE_ROTATION_SPEED = 0.005f;
 		/// <summary>
-		/// Spread of frigate shots in pixels; AimDroneFrigateTurrets uses its own literal 50 rather
-		/// than this constant.
+		/// Spread of frigate shots in pixels; AimDroneFrigateTurrets offsets each aim by less than
+		/// this on each axis.
 		/// </summary>
-		private const float			DRONE_FRIGATE_ACCURACY = 50;
+		private const int			DRONE_FRIGATE_ACCURACY = 50;
 		
 		private Game1				game;
 		private Vector2 			_droneFrigateTargetVector;
@@ -487,15 +487,15 @@ namespace BlackHole
 			case "DroneFrigate":
 				MathHelper.WrapAngle(rotation);
 				
-				Vector2 dMotionComponent = new Vector2 ((float) Math.Cos(rotation) * DRONE_FRIGATE_MOVE_SPEED, (float) Math.Sin(rotation) * DRONE_FRIGATE_MOVE_SPEED);
+				Vector2 droneFrigateMotionComponent = new Vector2 ((float) Math.Cos(rotation) * DRONE_FRIGATE_MOVE_SPEED, (float) Math.Sin(rotation) * DRONE_FRIGATE_MOVE_SPEED);
 				
-				physicalOrigin += dMotionComponent;
-				location += dMotionComponent;
-				circle.center += dMotionComponent;
+				physicalOrigin += droneFrigateMotionComponent;
+				location += droneFrigateMotionComponent;
+				circle.center += droneFrigateMotionComponent;
 				
 				foreach (Turret t in turrets)
 				{
-					t.location += dMotionComponent;
+					t.location += droneFrigateMotionComponent;
 					t.rotatedLocation = Utility.RotatePointAroundOrigin(t.location, physicalOrigin, rotation);
 				}
 				
@@ -567,15 +567,15 @@ namespace BlackHole
 			{
 				// Each turret aims at the player's centre offset by up to 49 pixels on each axis,
 				// with the sign chosen roughly evenly, so shots scatter around the player.
-				float sXAdjust = game.data.numGen.Next(0, 50);
+				float shotXAdjust = game.data.numGen.Next(0, DRONE_FRIGATE_ACCURACY);
 				if (game.data.numGen.Next(0, 101) >= 50)
-					sXAdjust = -sXAdjust;
+					shotXAdjust = -shotXAdjust;
 				
-				float sYAdjust = game.data.numGen.Next(0, 50);
+				float shotYAdjust = game.data.numGen.Next(0, DRONE_FRIGATE_ACCURACY);
 				if (game.data.numGen.Next(0, 101) >= 50)
-					sYAdjust = -sYAdjust;
+					shotYAdjust = -shotYAdjust;
 				
-				Vector2 shotAdjustVector = game.data.player.physicalOrigin + new Vector2(sXAdjust, sYAdjust);
+				Vector2 shotAdjustVector = game.data.player.physicalOrigin + new Vector2(shotXAdjust, shotYAdjust);
 
 				t.RotateToTarget(shotAdjustVector);
 			}
