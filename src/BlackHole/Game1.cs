@@ -144,22 +144,14 @@ namespace BlackHole
                 spriteBatch.Draw(data.backgroundTexture, new Vector2(0, 0), Color.White);
                 spriteBatch.Draw(data.player.texture, data.player.location, data.player.sourceRectangle, Color.White, data.player.rotation, data.player.textureOrigin, 1f, new SpriteEffects(), 0);
 
-                Ship curShip;
-                Turret curTur;
-                Projectile curProj;
-
-
-                foreach (Ship tempShip in data.enemyShips)
+                foreach (Ship curShip in data.enemyShips)
                 {
-                    curShip = tempShip;
                     spriteBatch.Draw(curShip.texture, curShip.location, curShip.sourceRectangle, Color.White, curShip.rotation, curShip.textureOrigin, 1f, new SpriteEffects(), 0);
-                    foreach (Turret tempTur in curShip.turrets)
+                    foreach (Turret curTur in curShip.turrets)
                     {
-                        curTur = tempTur;
                         spriteBatch.Draw(curTur.texture, curTur.location, curTur.sourceRectangle, Color.White, curTur.rotation, curTur.textureOrigin, 1f, new SpriteEffects(), 0);
-                        foreach (Projectile tempProj in curTur.projectiles)
+                        foreach (Projectile curProj in curTur.projectiles)
                         {
-                            curProj = tempProj;
                             spriteBatch.Draw(curProj.texture, curProj.location, curProj.sourceRectangle, Color.White, curProj.rotation, curProj.textureOrigin, 1f, new SpriteEffects(), 0);
                         }
                     }
@@ -167,15 +159,13 @@ namespace BlackHole
                     spriteBatch.DrawString(data.font, curShip.powerLevel.ToString(), curShip.location + new Vector2(0, -30), Color.Teal);
                 }
 
-                foreach (Turret tempTur in data.player.turrets)
+                foreach (Turret curTur in data.player.turrets)
                 {
-                    curTur = tempTur;
                     // Player turrets draw at rotatedLocation, which follows the ship's rotation,
                     // while other turrets use location.
                     spriteBatch.Draw(curTur.texture, curTur.rotatedLocation, curTur.sourceRectangle, Color.White, curTur.rotation, curTur.textureOrigin, 1f, new SpriteEffects(), 0);
-                    foreach (Projectile tempProj in curTur.projectiles)
+                    foreach (Projectile curProj in curTur.projectiles)
                     {
-                        curProj = tempProj;
                         spriteBatch.Draw(curProj.texture, curProj.location, curProj.sourceRectangle, Color.White, curProj.rotation, curProj.textureOrigin, 1f, new SpriteEffects(), 0);
                     }
                 }
@@ -187,13 +177,11 @@ namespace BlackHole
                 spriteBatch.Draw(data.blackHolePlatform.texture, new Vector2(data.blackHolePlatform.rectangle.X, data.blackHolePlatform.rectangle.Y),
                                       data.blackHolePlatform.sourceRectangle, Color.White, data.blackHolePlatform.rotation, data.blackHolePlatform.textureOrigin, 1f, new SpriteEffects(), 0);
 
-                foreach (Turret tempTur in data.blackHolePlatform.turrets)
+                foreach (Turret curTur in data.blackHolePlatform.turrets)
                 {
-                    curTur = tempTur;
                     spriteBatch.Draw(curTur.texture, curTur.location, curTur.sourceRectangle, Color.White, curTur.rotation, curTur.textureOrigin, 1f, new SpriteEffects(), 0);
-                    foreach (Projectile tempProj in curTur.projectiles)
+                    foreach (Projectile curProj in curTur.projectiles)
                     {
-                        curProj = tempProj;
                         spriteBatch.Draw(curProj.texture, curProj.location, curProj.sourceRectangle, Color.White, curProj.rotation, curProj.textureOrigin, 1f, new SpriteEffects(), 0);
                     }
                 }
