@@ -219,10 +219,10 @@ namespace BlackHole
                 spriteBatch.DrawString(data.font, "EnginePower:"+Math.Round(Math.Abs(data.player.shipVelocity),2), new Vector2(400, 730), Color.Teal);
 
                 spriteBatch.DrawString(data.font, "FPS: " + data.framesPerSecond, new Vector2(530,40), Color.Red);
-                // The countdowns are converted from ticks to whole seconds by the cast, so the
+                // Integer division converts the countdowns from ticks to whole seconds, so the
                 // fraction is dropped.
-                spriteBatch.DrawString(data.font, "Drone Incoming In: " + (int)(data.ticksUntilDroneSpawn / data.framesPerSecond) + "s", new Vector2(530, 20), Color.Red);
-                spriteBatch.DrawString(data.font, "Drone Frigate Incoming In: " + (int)(data.ticksUntilDroneFrigateSpawn / data.framesPerSecond) + "s", new Vector2(450, 0), Color.Red);
+                spriteBatch.DrawString(data.font, "Drone Incoming In: " + data.ticksUntilDroneSpawn / data.framesPerSecond + "s", new Vector2(530, 20), Color.Red);
+                spriteBatch.DrawString(data.font, "Drone Frigate Incoming In: " + data.ticksUntilDroneFrigateSpawn / data.framesPerSecond + "s", new Vector2(450, 0), Color.Red);
             }
             
 
